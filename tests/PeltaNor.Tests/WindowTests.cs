@@ -68,6 +68,7 @@ namespace PeltaNor.Tests
                 Assert.Equal(new[] { 0f, 0f, 0f, 0f }, sky);
 
                 Scene.Set(window, "sunAngle", 0f);
+                Scene.Set(window, "previousTime", DateTime.Now.Ticks);
                 window.render();
                 Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 1f }, (float[])Scene.Get(window, "LightAmbient1"));
                 Assert.Equal(new[] { 1.5f, 1.5f, 1.5f, 1f }, (float[])Scene.Get(window, "LightDiffuse1"));
