@@ -75,7 +75,7 @@ namespace PeltaNor.Tests
             Scene.Equal(1f, 0f, 0f, Scene.Vec(first, 0, "position"));
             Scene.Equal(0f, 0f, 1f, Scene.Vec(first, 0, "normal"));
             Scene.Equal(0.5f, 0.25f, 1f, Scene.Vec(first, 5, "color"));
-            Assert.Equal(0.75f, (float)first.GetValue(0).GetType().GetField("texCoorY").GetValue(first.GetValue(0)), 4);
+            Assert.Equal(0.75f, Scene.F(first.GetValue(0), "texCoorY"), 4);
             Assert.Equal(0u, tex[0]);
 
             // The second object's faces count from the file's own vertices; map_Kd makes it white.

@@ -97,8 +97,7 @@ namespace PeltaNor.Tests
         /// </summary>
         public static Vector3 Vec(Array vertices, int i, string name)
         {
-            object vertex = vertices.GetValue(i);
-            return (Vector3)vertex.GetType().GetField(name).GetValue(vertex);
+            return (Vector3)Get(vertices.GetValue(i), name);
         }
 
         public static void Equal(float x, float y, float z, Vector3 v)
