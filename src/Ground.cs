@@ -157,17 +157,17 @@ namespace PeltaNor {
                 // corner points get a zero normal.
                 for (int i = 0; i < size; i++) {
 
-                    vBase = new Vector3((float)i, groundHeight[j][i], (float)j);
+                    vBase = new Vector3(2 * i, groundHeight[j][i], 2 * j);
 
                     // nejsem hranicni vertex !#MOZNA#!
                     if (j != 0 && i != 0 && j != (size - 1) && i != (size - 1)) {
 
-                        // On flat ground each cross product, e.g. (0,0,1)×(1,0,0), is (0,1,0); the
-                        // sum (0,4,0) normalises to (0,1,0), pointing up.
-                        v1 = new Vector3((float)i, groundHeight[j + 1][i], (float)(j + 1));
-                        v2 = new Vector3((float)(i + 1), groundHeight[j][i + 1], (float)j);
-                        v3 = new Vector3((float)i, groundHeight[j - 1][i], (float)(j - 1));
-                        v4 = new Vector3((float)(i - 1), groundHeight[j][i - 1], (float)j);
+                        // On flat ground each cross product, e.g. (0,0,2)×(2,0,0), is (0,4,0); the
+                        // sum (0,16,0) normalises to (0,1,0), pointing up.
+                        v1 = new Vector3(2 * i, groundHeight[j + 1][i], 2 * (j + 1));
+                        v2 = new Vector3(2 * (i + 1), groundHeight[j][i + 1], 2 * j);
+                        v3 = new Vector3(2 * i, groundHeight[j - 1][i], 2 * (j - 1));
+                        v4 = new Vector3(2 * (i - 1), groundHeight[j][i - 1], 2 * j);
 
                         v12 = v1 - vBase;
                         v23 = v2 - vBase;
@@ -187,16 +187,16 @@ namespace PeltaNor {
                         // mame radek vertexu 0
                         if (j == 0) {
 
-                            v1 = new Vector3((float)i, groundHeight[j + 1][i], (float)(j + 1));
-                            v2 = new Vector3((float)(i + 1), groundHeight[j][i + 1], (float)j);
-                            v4 = new Vector3((float)(i - 1), groundHeight[j][i - 1], (float)j);
+                            v1 = new Vector3(2 * i, groundHeight[j + 1][i], 2 * (j + 1));
+                            v2 = new Vector3(2 * (i + 1), groundHeight[j][i + 1], 2 * j);
+                            v4 = new Vector3(2 * (i - 1), groundHeight[j][i - 1], 2 * j);
 
                             v12 = v1 - vBase;
                             v23 = v2 - vBase;
                             v41 = v4 - vBase;
 
                             // Row 0 has no -z neighbour. On flat ground v23×v41 is zero, so the
-                            // sum (0,2,0) still normalises to up.
+                            // sum (0,8,0) still normalises to up.
                             vFinalNorm = Vector3.Cross(ref v12, ref v23) + Vector3.Cross(ref v23, ref v41) + Vector3.Cross(ref v41, ref v12);
                             vFinalNorm.Normalize();
                             vertex[j * size + i].normal = new Vector3(vFinalNorm.x, vFinalNorm.y, vFinalNorm.z);
@@ -205,9 +205,9 @@ namespace PeltaNor {
                         // mame radek vertexu size-1
                         if (j == size - 1) {
 
-                            v2 = new Vector3((float)(i + 1), groundHeight[j][i + 1], (float)j);
-                            v3 = new Vector3((float)i, groundHeight[j - 1][i], (float)(j - 1));
-                            v4 = new Vector3((float)(i - 1), groundHeight[j][i - 1], (float)j);
+                            v2 = new Vector3(2 * (i + 1), groundHeight[j][i + 1], 2 * j);
+                            v3 = new Vector3(2 * i, groundHeight[j - 1][i], 2 * (j - 1));
+                            v4 = new Vector3(2 * (i - 1), groundHeight[j][i - 1], 2 * j);
 
                             v23 = v2 - vBase;
                             v34 = v3 - vBase;
@@ -227,9 +227,9 @@ namespace PeltaNor {
                         // mame sloupec vertexu 0
                         if (i == 0) {
 
-                            v1 = new Vector3((float)i, groundHeight[j + 1][i], (float)(j + 1));
-                            v2 = new Vector3((float)(i + 1), groundHeight[j][i + 1], (float)j);
-                            v3 = new Vector3((float)i, groundHeight[j - 1][i], (float)(j - 1));
+                            v1 = new Vector3(2 * i, groundHeight[j + 1][i], 2 * (j + 1));
+                            v2 = new Vector3(2 * (i + 1), groundHeight[j][i + 1], 2 * j);
+                            v3 = new Vector3(2 * i, groundHeight[j - 1][i], 2 * (j - 1));
 
                             v12 = v1 - vBase;
                             v23 = v2 - vBase;
@@ -243,9 +243,9 @@ namespace PeltaNor {
                         // mame sloupec vertexu size-1
                         if (i == size - 1) {
 
-                            v1 = new Vector3((float)i, groundHeight[j + 1][i], (float)(j + 1));
-                            v3 = new Vector3((float)i, groundHeight[j - 1][i], (float)(j - 1));
-                            v4 = new Vector3((float)(i - 1), groundHeight[j][i - 1], (float)j);
+                            v1 = new Vector3(2 * i, groundHeight[j + 1][i], 2 * (j + 1));
+                            v3 = new Vector3(2 * i, groundHeight[j - 1][i], 2 * (j - 1));
+                            v4 = new Vector3(2 * (i - 1), groundHeight[j][i - 1], 2 * j);
 
                             v12 = v1 - vBase;
                             v34 = v3 - vBase;

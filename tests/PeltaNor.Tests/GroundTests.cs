@@ -35,8 +35,8 @@ namespace PeltaNor.Tests
                 }
             }
 
-            // Rising along x: the normals tilt away from the slope, inside and on the edges.
-            Array slope = (Array)Scene.Get(new Ground(Heights((x, z) => x)), "vertex");
+            // Rising 2 a step along x, on vertices 2 apart: a 45° slope, inside and on the edges.
+            Array slope = (Array)Scene.Get(new Ground(Heights((x, z) => 2 * x)), "vertex");
             float half = (float)Math.Sqrt(0.5);
             foreach (int i in new[] { 1 * 4 + 1, 0 * 4 + 1, 3 * 4 + 2, 2 * 4 + 0, 1 * 4 + 3 })
                 Scene.Equal(-half, half, 0f, Scene.Vec(slope, i, "normal"));
