@@ -188,10 +188,17 @@ namespace PeltaNor {
 
                 line = sr.ReadLine();
                 line = line.Replace("  ", " ");
-                string lineForDouble = line.Replace('.', ',');
+                string lineForDouble = line.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
                 stringSplitter = line.Split(' ');
                 stringSplitter1 = lineForDouble.Split(' ');
+
+                // soubor bez radku "o" dostane jeden objekt pro plochy a material pred prvnim "o"
+                if (objectID == -1 && (stringSplitter[0] == "f" || stringSplitter[0] == "usemtl")) {
+                    objectID++;
+                    objects.Add(new SingleObject(enlarge));
+                    tex.Add(0);
+                }
 
                 switch (stringSplitter[0]) {
 
@@ -282,16 +289,14 @@ namespace PeltaNor {
                         else {
                             objects[objectID].addFace((uint)i_numberOfVertex, (uint)i_numberOfVertex + 1, (uint)i_numberOfVertex + 2);
 
-                            // kdyz to je ctverec, predelat na trojuhelniky
-                            if (face.Length == 4) {
-                                // A quad is split into (0,1,2) and (0,2,3); from base 10 that
-                                // gives 10,11,12 and 10,12,13. The ++ here plus the += 3 below
-                                // moves the base by 4.
-                                objects[objectID].addFace(((uint)i_numberOfVertex), (uint)i_numberOfVertex + 2, (uint)i_numberOfVertex + 3);
-                                i_numberOfVertex++;
+                            // kdyz to je ctverec nebo vic rohu, predelat na trojuhelniky
+                            for (int k = 3; k < face.Length; k++) {
+                                // A polygon is split into (0,1,2), (0,2,3), (0,3,4)...; from base
+                                // 10 a quad gives 10,11,12 and 10,12,13, and the base moves by 4.
+                                objects[objectID].addFace(((uint)i_numberOfVertex), (uint)(i_numberOfVertex + k - 1), (uint)(i_numberOfVertex + k));
                                 numberFaces++;
                             }
-                            i_numberOfVertex += 3;
+                            i_numberOfVertex += face.Length;
                         }
                         numberFaces++;
 
@@ -383,7 +388,7 @@ namespace PeltaNor {
                 while (srMTL.Peek() > -1) {
                     string line = srMTL.ReadLine();
                     line = line.Replace("  ", " ");
-                    string lineForDouble = line.Replace('.', ',');
+                    string lineForDouble = line.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
                     string[] stringSplitter = line.Split(' ');
                     string[] stringSplitter1 = lineForDouble.Split(' ');
@@ -441,6 +446,7 @@ namespace PeltaNor {
             // Closing the reader also closes fStreamMTL.
             if (srMTL != null)
                 srMTL.Close();
+            srMTL = null;
         }
         #endregion
     }

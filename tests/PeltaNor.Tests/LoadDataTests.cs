@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using OpenGL4NET;
 using Xunit;
 
@@ -86,6 +88,27 @@ namespace PeltaNor.Tests
             Assert.NotEqual(0u, tex[1]);
 
             Assert.Null(LoadData.loadOBJFile("objekty/missing.obj", 1f, new uint[3]));
+        }
+
+        [Fact]
+        public void ObjWithoutObjectLinesSplitsPolygonsAndReadsDotDecimalsInADotCulture()
+        {
+            Scene.EnterTemp();
+            Scene.MakeContext();
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            File.WriteAllText("objekty/m.mtl", "newmtl half\nKd 0.5 0.25 1.0\n");
+            File.WriteAllText("objekty/plain.obj", "mtllib m.mtl\nv 1.5 0 0\nv 2 0 0\nv 2 1 0\nv 1 1 0\nv 1 0.5 0\n" +
+                "usemtl half\nf 1 2 3 4 5\nf 1 2 3\n");
+
+            OBJObject model = LoadData.loadOBJFile("objekty/plain.obj", 1f, new uint[3]);
+
+            object[] objects = (object[])Scene.Get(model, "objects");
+            Assert.Single(objects);
+            // A pentagon gives three triangles, and the next face starts after its five corners.
+            Assert.Equal(new uint[] { 0, 1, 2, 0, 2, 3, 0, 3, 4, 5, 6, 7 }, (uint[])Scene.Get(objects[0], "index"));
+            Array vertices = (Array)Scene.Get(objects[0], "vertex");
+            Scene.Equal(1.5f, 0f, 0f, Scene.Vec(vertices, 0, "position"));
+            Scene.Equal(0.5f, 0.25f, 1f, Scene.Vec(vertices, 7, "color"));
         }
     }
 }

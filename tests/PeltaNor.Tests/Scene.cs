@@ -30,7 +30,7 @@ namespace PeltaNor.Tests
         }
 
         /// <summary>
-        /// The program reads numbers in the decimal-comma culture it was written for.
+        /// The decimal-comma culture the program was written for; a test may set another after it.
         /// </summary>
         private static void Enter(string dir)
         {
