@@ -107,7 +107,7 @@ namespace PeltaNor
         private void createCyrcle()
         {
             // Kruh je deovno na 4 tvrtiny.
-            double phi = ((360 / divisions) * Math.PI / 180);
+            double phi = ((360.0 / divisions) * Math.PI / 180);
 
             // Vpotu pozic zubk a vloen do pslunho pole.
             for (int i = 0; i < (divisions / 4); ++i){

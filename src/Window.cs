@@ -416,7 +416,7 @@ namespace PeltaNor
                 this.CenterToScreen();
             }
 
-            this.Cursor.Dispose();
+            System.Windows.Forms.Cursor.Hide();
 
             // Vypot polohy stedu okna.
             mouseCenterX = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / 2;
