@@ -17,7 +17,7 @@ namespace PeltaNor
         /**
          * Pocet ticks v jedne sekunde.
          */
-        private const float secInTicks = 1e+07f;
+        private const float secInTicks = TimeSpan.TicksPerSecond;
 
         /**
          * Jestli bude program spusten ve fullscreenu nebo ne.
@@ -344,11 +344,11 @@ namespace PeltaNor
         /**
          * Prevod stupnu na radiany.
          */
-        private double rad = 0.017453292519943295;
+        private double rad = Math.PI / 180;
         /**
          * Polovina pi.
          */
-        private double pi2 = 1.5707963267948966;
+        private double pi2 = Math.PI / 2;
 
         //--------------------------------------------------------------------------
         // Metody.
@@ -561,7 +561,7 @@ namespace PeltaNor
             gl.LoadIdentity();
             // The aspect ratio is recomputed every frame from the client size, so a resize takes
             // effect at once; a zero client height would divide by zero.
-            gl.LoadMatrixf(Matrix.Perspective(camAngleOfView, (float)this.ClientSize.Width / (float)this.ClientSize.Height, camNear, camFar));
+            gl.LoadMatrixf(Matrix.Perspective(camAngleOfView, (float)this.ClientSize.Width / this.ClientSize.Height, camNear, camFar));
 
 
             // Vyplnene plochy nebo dratovy model.
