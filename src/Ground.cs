@@ -149,7 +149,7 @@ namespace PeltaNor {
         private void spoctiNormaly() {
             // Each normal is a sum of cross products of edges to neighbouring heights. v1 is +z,
             // v2 +x, v3 -z, v4 -x, and consecutive pairs go around the vertex.
-            Vector3 v1, vBase, v2, v3, v4, v5, v12, v23, v34, v41, vFinalNorm;
+            Vector3 v1, vBase, v2, v3, v4, v12, v23, v34, v41, vFinalNorm;
 
             // !az_do_konce!
             for (int j = 0; j < size; j++) {

@@ -180,7 +180,7 @@ namespace PeltaNor {
             // definice promene
             string line;
             string[] stringSplitter;
-            string[] stringSplitter1;
+            string[] stringSplitterForDouble;
             Vector3 v, n, t;
             int[][] face;
             // !line!
@@ -191,7 +191,7 @@ namespace PeltaNor {
                 string lineForDouble = line.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
                 stringSplitter = line.Split(' ');
-                stringSplitter1 = lineForDouble.Split(' ');
+                stringSplitterForDouble = lineForDouble.Split(' ');
 
                 // soubor bez radku "o" dostane jeden objekt pro plochy a material pred prvnim "o"
                 if (objectID == -1 && (stringSplitter[0] == "f" || stringSplitter[0] == "usemtl")) {
@@ -219,29 +219,29 @@ namespace PeltaNor {
                     // vertex
                     case "v":
                         numberOfVertex++;
-                        v = new Vector3(((float)Convert.ToDouble(stringSplitter1[1])), (float)Convert.ToDouble(stringSplitter1[2]), (float)Convert.ToDouble(stringSplitter1[3]));
+                        v = new Vector3((float)Convert.ToDouble(stringSplitterForDouble[1]), (float)Convert.ToDouble(stringSplitterForDouble[2]), (float)Convert.ToDouble(stringSplitterForDouble[3]));
                         vertexOBJ.Add(v);
                         break;
                     // normala
                     case "vn":
                         numberOfVertexN++;
-                        n = new Vector3(((float)Convert.ToDouble(stringSplitter1[1])), (float)Convert.ToDouble(stringSplitter1[2]), (float)Convert.ToDouble(stringSplitter1[3]));
+                        n = new Vector3((float)Convert.ToDouble(stringSplitterForDouble[1]), (float)Convert.ToDouble(stringSplitterForDouble[2]), (float)Convert.ToDouble(stringSplitterForDouble[3]));
                         vertexN.Add(n);
                         break;
                     // textura
                     case "vt":
                         numberOfTex++;
                         // Only u and v are kept; the third component is always 0.
-                        t = new Vector3(((float)Convert.ToDouble(stringSplitter1[1])), (float)Convert.ToDouble(stringSplitter1[2]), 0);
+                        t = new Vector3((float)Convert.ToDouble(stringSplitterForDouble[1]), (float)Convert.ToDouble(stringSplitterForDouble[2]), 0);
                         vertexTex.Add(t);
                         break;
 
                     // face
                     case "f":
-                        face = new int[stringSplitter1.Length - 1][];
+                        face = new int[stringSplitterForDouble.Length - 1][];
 
-                        for (int i = 1; i < stringSplitter1.Length; i++) {
-                            string[] temp = stringSplitter1[i].Split('/');
+                        for (int i = 1; i < stringSplitterForDouble.Length; i++) {
+                            string[] temp = stringSplitterForDouble[i].Split('/');
 
                             // poradi rozpoznani: vertex/texture/normala
                             face[i - 1] = new int[3];
@@ -293,7 +293,7 @@ namespace PeltaNor {
                             for (int k = 3; k < face.Length; k++) {
                                 // A polygon is split into (0,1,2), (0,2,3), (0,3,4)...; from base
                                 // 10 a quad gives 10,11,12 and 10,12,13, and the base moves by 4.
-                                objects[objectID].addFace(((uint)i_numberOfVertex), (uint)(i_numberOfVertex + k - 1), (uint)(i_numberOfVertex + k));
+                                objects[objectID].addFace((uint)i_numberOfVertex, (uint)(i_numberOfVertex + k - 1), (uint)(i_numberOfVertex + k));
                                 numberFaces++;
                             }
                             i_numberOfVertex += face.Length;
@@ -391,7 +391,7 @@ namespace PeltaNor {
                     string lineForDouble = line.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
                     string[] stringSplitter = line.Split(' ');
-                    string[] stringSplitter1 = lineForDouble.Split(' ');
+                    string[] stringSplitterForDouble = lineForDouble.Split(' ');
 
                     switch (stringSplitter[0]) {
 
@@ -405,7 +405,7 @@ namespace PeltaNor {
 
                         case "Kd":
                             if (start) {
-                                diffuseColor = new Vector3((((float)Convert.ToDouble(stringSplitter1[1]))), (float)Convert.ToDouble(stringSplitter1[2]), (float)Convert.ToDouble(stringSplitter1[3]));
+                                diffuseColor = new Vector3((float)Convert.ToDouble(stringSplitterForDouble[1]), (float)Convert.ToDouble(stringSplitterForDouble[2]), (float)Convert.ToDouble(stringSplitterForDouble[3]));
                             }
 
                             break;
